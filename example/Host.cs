@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -57,5 +58,98 @@ public static class Host
         random.Group = group;
         random.SelectionStart = start;
         random.Probability = probability;
+    }
+
+    /// <summary>An object with two child renderers and a CryErosionDriver with none listed.</summary>
+    public static CryErosionDriver BuildStatue()
+    {
+        var statue = new GameObject("Statue");
+        Child("Body", statue).AddComponent<Renderer>();
+        Child("Head", statue).AddComponent<Renderer>();
+        return statue.AddComponent<CryErosionDriver>();
+    }
+
+    public static float Erosion(Renderer renderer)
+    {
+        var block = new MaterialPropertyBlock();
+        renderer.GetPropertyBlock(block);
+        return block.GetFloat(Shader.PropertyToID("_ErosionValue"));
+    }
+
+    /// <summary>A joint waggling forward around the right axis, limits 60 left and 20 right, with a graphic.</summary>
+    public static CustomWaggleJoint BuildWaggle(bool invert)
+    {
+        var pivot = new GameObject("Pivot");
+        var joint = pivot.AddComponent<CustomWaggleJoint>();
+        joint.waggleAxis = Vector3.forward;
+        joint.rotationAxis = Vector3.right;
+        joint.damping = 0.5f;
+        joint.angleLimitLeft = 60f;
+        joint.angleLimitRight = 20f;
+        joint.invertWaggleAxis = invert;
+        joint.hingeGraphic = Child("Graphic", pivot).transform;
+        return joint;
+    }
+
+    /// <summary>Where the joint's particle is from its pivot.</summary>
+    public static Vector3 Particle(CustomWaggleJoint joint)
+    {
+        FieldInfo field = typeof(CustomWaggleJoint).GetField("particlePos", BindingFlags.Instance | BindingFlags.NonPublic);
+        return (Vector3)field.GetValue(joint) - joint.transform.position;
+    }
+
+    /// <summary>The particle's signed angle from the rest direction around the joint's rotation axis.</summary>
+    public static float HingeAngle(CustomWaggleJoint joint)
+    {
+        Vector3 rest = joint.invertWaggleAxis ? -joint.waggleAxis : joint.waggleAxis;
+        Vector3 particle = Particle(joint);
+        return Vector3.Angle(rest, particle) * Mathf.Sign(Vector3.Dot(joint.rotationAxis, Vector3.Cross(rest, particle)));
+    }
+
+    public static FireLightFlicker BuildFire(float flickerMin, float flickerMax)
+    {
+        var fire = new GameObject("Fire");
+        fire.AddComponent<Light>();
+        var flicker = fire.AddComponent<FireLightFlicker>();
+        flicker.BaseIntensity = 2f;
+        flicker.FlickerMin = flickerMin;
+        flicker.FlickerMax = flickerMax;
+        return flicker;
+    }
+
+    /// <summary>A lace, 30 degrees at most from its rest, colliding with layer 8, under a stock.</summary>
+    public static GunStockLace BuildLace()
+    {
+        var lace = Child("Lace", new GameObject("Stock")).AddComponent<GunStockLace>();
+        lace.maxDeviationAngle = 30f;
+        lace.collisionMask = 1 << 8;
+        return lace;
+    }
+
+    public static float LaceAngle(GunStockLace lace)
+    {
+        return Vector3.Angle(Vector3.down, lace.transform.rotation * Vector3.down);
+    }
+
+    /// <summary>A box on the given layer whose face is 0.15 behind the lace, within its length.</summary>
+    public static void PlaceBox(int layer)
+    {
+        var box = new GameObject("Box");
+        box.layer = layer;
+        box.transform.position = new Vector3(0f, -0.3f, -0.3f);
+        box.AddComponent<BoxCollider>().size = new Vector3(4f, 0.5f, 0.3f);
+    }
+
+    /// <summary>Moves the stock 0.02 sideways each frame for the given frames, then lets it hang: the angle each frame.</summary>
+    public static float[] SwingLace(GunStockLace lace, int moving)
+    {
+        var angles = new float[100];
+        for (int i = 0; i < angles.Length; i++)
+        {
+            if (i < moving) lace.transform.parent.position += new Vector3(0.02f, 0f, 0f);
+            Application.RunFrame(0.02f);
+            angles[i] = LaceAngle(lace);
+        }
+        return angles;
     }
 }

@@ -21,5 +21,72 @@ public static class Program
             UnityEngine.Object.Destroy(loot);
         }
         Application.RunFrame(0.02f);
+
+        Console.WriteLine("== J4 CryErosionDriver: _ErosionValue of both renderers, and shown");
+        CryErosionDriver statue = Host.BuildStatue();
+        Action<string> erosion = when => Console.WriteLine("  " + when + ": " + string.Join(", ",
+            statue.GetComponentsInChildren<Renderer>(true).Select(r => Host.Erosion(r).ToString("F2") + (r.enabled ? " shown" : " hidden"))));
+        Application.RunFrame(0.02f);
+        erosion("first frame");
+        statue.BurnOver(2f);
+        Host.Run(1f);
+        erosion("BurnOver(2), 1 s later");
+        Host.Run(2f);
+        erosion("2 s more");
+        statue.Restore();
+        erosion("Restore");
+        statue.BurnOver(0f);
+        Application.RunFrame(0.02f);
+        erosion("BurnOver(0), next frame");
+        UnityEngine.Object.Destroy(statue.gameObject);
+
+        Console.WriteLine("== J5 CustomWaggleJoint: limits 60 left, 20 right; hinge angle from rest, distance, graphic off the particle");
+        foreach (string setup in new[] { "plain", "invertWaggleAxis", "useSpring", "ManualExecution" })
+        {
+            CustomWaggleJoint joint = Host.BuildWaggle(setup == "invertWaggleAxis");
+            joint.useSpring = setup == "useSpring";
+            joint.ManualExecution = setup == "ManualExecution";
+            Console.Write("  " + setup + ":");
+            for (int second = 1; second <= 3; second++)
+            {
+                Host.Run(0.5f);
+                Vector3 particle = Host.Particle(joint);
+                Console.Write(string.Format(" [{0:F1}, {1:F2}, {2:F1}]", Host.HingeAngle(joint), particle.magnitude,
+                    Vector3.Angle(joint.hingeGraphic.rotation * Vector3.forward, particle)));
+            }
+            if (joint.ManualExecution)
+            {
+                for (int i = 0; i < 25; i++) joint.Execute();
+                Console.Write(" after 25 Execute(): " + Host.HingeAngle(joint).ToString("F1"));
+            }
+            Console.WriteLine();
+            UnityEngine.Object.Destroy(joint.gameObject);
+        }
+
+        Console.WriteLine("== J6 FireLightFlicker: intensity over frames");
+        foreach (float[] range in new[] { new[] { 0.5f, 1.5f }, new[] { 1f, 1f } })
+        {
+            FireLightFlicker fire = Host.BuildFire(range[0], range[1]);
+            Console.Write("  FlickerMin " + range[0] + ", FlickerMax " + range[1] + ":");
+            for (int i = 0; i < 8; i++)
+            {
+                Host.Run(0.2f);
+                Console.Write(" " + fire.GetComponent<Light>().intensity.ToString("F2"));
+            }
+            Console.WriteLine();
+            UnityEngine.Object.Destroy(fire.gameObject);
+        }
+
+        Console.WriteLine("== J7 GunStockLace: angle from rest while the stock moves sideways, maxDeviationAngle 30");
+        foreach (int boxLayer in new[] { -1, 8, 9 })
+        {
+            GunStockLace lace = Host.BuildLace();
+            if (boxLayer >= 0) Host.PlaceBox(boxLayer);
+            float[] angles = Host.SwingLace(lace, 25);
+            Console.WriteLine("  " + (boxLayer < 0 ? "no box" : "box on layer " + boxLayer + (boxLayer == 8 ? " (in the mask)" : " (outside the mask)")) + ": "
+                + string.Join(" ", angles.Where((a, i) => i % 10 == 0).Select(a => a.ToString("F1"))) + ", largest " + angles.Max().ToString("F1"));
+            foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
+        }
+        Application.RunFrame(0.02f);
     }
 }

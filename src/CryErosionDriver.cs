@@ -52,9 +52,9 @@ public class CryErosionDriver : MonoBehaviour
     private void Apply(bool force)
     {
         float b = Mathf.Clamp01(Burn);
-        // Unchanged values are skipped. _lastApplied starts at -1, so the first call always
-        // applies.
-        if (!force && Mathf.Approximately(b, _lastApplied)) return;
+        // Unchanged values are skipped, unless the burn just reached 1 and the renderers must hide.
+        // _lastApplied starts at -1, so the first call always applies.
+        if (!force && Mathf.Approximately(b, _lastApplied) && (b >= 1f) == (_lastApplied >= 1f)) return;
         _lastApplied = b;
 
         // An empty list falls back to all child renderers, inactive ones included.
