@@ -1,4 +1,5 @@
 using System.Reflection;
+using FistVR;
 using UnityEngine;
 
 /// <summary>
@@ -151,5 +152,32 @@ public static class Host
             angles[i] = LaceAngle(lace);
         }
         return angles;
+    }
+
+    /// <summary>A ClosedBoltWeapon with a CooldownSound: clips Hiss and Ping, 3 to 4 shots, 0.5 to 1 s delay, reset 1.5 s.</summary>
+    public static ClosedBoltWeapon BuildCooldownGun()
+    {
+        var gun = new GameObject("Rifle");
+        var weapon = gun.AddComponent<ClosedBoltWeapon>();
+        weapon.Chamber = Child("Chamber", gun).AddComponent<FVRFireArmChamber>();
+        var sound = gun.AddComponent<CooldownSound>();
+        sound.audioClips = new[] { new AudioClip { name = "Hiss", length = 0.8f }, new AudioClip { name = "Ping", length = 0.4f } };
+        sound.minShots = 3;
+        sound.maxShots = 4;
+        sound.minDelay = 0.5f;
+        sound.maxDelay = 1f;
+        sound.resetTime = 1.5f;
+        return weapon;
+    }
+
+    /// <summary>Fires as the bolt does: the spent round out, a new one chambered on one frame and fired on the next.</summary>
+    public static void Shoot(ClosedBoltWeapon weapon)
+    {
+        FVRFireArmRound spent = weapon.Chamber.EjectRound(Vector3.zero, Vector3.zero, Vector3.zero, false);
+        if (spent != null) Object.Destroy(spent.gameObject);
+        weapon.Chamber.Autochamber(default(FireArmRoundClass));
+        Application.RunFrame(0.02f);
+        weapon.Chamber.Fire();
+        Application.RunFrame(0.02f);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using FistVR;
 using UnityEngine;
 
 public static class Program
@@ -20,6 +21,22 @@ public static class Program
             Console.WriteLine("  spawn " + spawn + ": " + string.Join(", ", kept.Select(t => t.name)));
             UnityEngine.Object.Destroy(loot);
         }
+        Application.RunFrame(0.02f);
+
+        Console.WriteLine("== J3 CooldownSound: 4 shots 0.1 s apart, then 4 shots 2 s apart");
+        ClosedBoltWeapon rifle = Host.BuildCooldownGun();
+        foreach (float gap in new[] { 0.06f, 0.06f, 0.06f, 2f, 1.96f, 1.96f, 1.96f, 1.96f })
+        {
+            Host.Shoot(rifle);
+            Console.WriteLine("  shot at t=" + Time.time.ToString("F2"));
+            Host.Run(gap);
+        }
+        UnityEngine.Object.Destroy(rifle.gameObject);
+        Console.WriteLine("  a CooldownSound with no weapon:");
+        GameObject lonely = new GameObject("Lonely");
+        lonely.AddComponent<CooldownSound>();
+        Application.RunFrame(0.02f);
+        UnityEngine.Object.Destroy(lonely);
         Application.RunFrame(0.02f);
 
         Console.WriteLine("== J4 CryErosionDriver: _ErosionValue of both renderers, and shown");
