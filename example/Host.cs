@@ -1,6 +1,32 @@
+using System;
 using System.Reflection;
+using GarlaTro.Break;
 using FistVR;
 using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>A break-action weapon, its barrel on a hinge with a foregrip, and the two hands.</summary>
+public class Rig<T> where T : BreakActionWeapon
+{
+    public T Gun;
+    public GameObject Barrel;
+    public BreakActionForegrip Grip;
+    public FVRViveHand Hand, OffHand;
+
+    /// <summary>No Rigidbody, no HingeJoint, parented to the weapon.</summary>
+    public bool Welded
+    {
+        get { return Barrel.GetComponent<Rigidbody>() == null && Barrel.GetComponent<HingeJoint>() == null && Barrel.transform.parent == Gun.transform; }
+    }
+
+    /// <summary>Turns the latch and the barrel's hinge as the player's hands would, and runs a frame.</summary>
+    public void Move(float latch, float hinge)
+    {
+        Gun.m_latchRot = latch;
+        Barrel.transform.localEulerAngles = new Vector3(hinge, 0f, 0f);
+        Application.RunFrame(0.02f);
+    }
+}
 
 /// <summary>
 /// The host's part, as the game does it: builds objects, puts the scripts on them, spawns them and
@@ -179,5 +205,47 @@ public static class Host
         Application.RunFrame(0.02f);
         weapon.Chamber.Fire();
         Application.RunFrame(0.02f);
+    }
+
+    /// <summary>
+    /// A weapon of type T spawned with a barrel 0.3 in front (Rigidbody mass 1.5, drag 0.1, no
+    /// gravity; HingeJoint around right, limits 0 to 60, a spring) and a BreakActionForegrip that
+    /// is its AltGrip; HingeLimit 45, HingeEjectLimit 30. setUp finishes the weapon before the spawn.
+    /// </summary>
+    public static Rig<T> BuildBreakAction<T>(Action<T> setUp) where T : BreakActionWeapon
+    {
+        var rig = new Rig<T>();
+        var frame = new GameObject(typeof(T).Name);
+        frame.SetActive(false);
+        rig.Barrel = new GameObject("Barrel");
+        rig.Barrel.transform.position = new Vector3(0f, 0f, 0.3f);
+        var body = rig.Barrel.AddComponent<Rigidbody>();
+        body.mass = 1.5f;
+        body.drag = 0.1f;
+        body.useGravity = false;
+        var hinge = rig.Barrel.AddComponent<HingeJoint>();
+        hinge.axis = Vector3.right;
+        hinge.connectedBody = frame.AddComponent<Rigidbody>();
+        hinge.connectedAnchor = new Vector3(0f, 0f, 0.1f);
+        hinge.useLimits = true;
+        hinge.limits = new JointLimits { min = 0f, max = 60f };
+        hinge.useSpring = true;
+        hinge.spring = new JointSpring { spring = 5f, damper = 1f };
+        rig.Grip = rig.Barrel.AddComponent<BreakActionForegrip>();
+        rig.Grip.Hinge = hinge;
+        rig.Grip.RB = body;
+        rig.Gun = frame.AddComponent<T>();
+        rig.Gun.Hinge = hinge;
+        rig.Gun.HingeLimit = 45f;
+        rig.Gun.HingeEjectLimit = 30f;
+        rig.Gun.AltGrip = rig.Grip;
+        rig.Grip.PrimaryObject = rig.Gun;
+        rig.Hand = new GameObject("Hand").AddComponent<FVRViveHand>();
+        rig.OffHand = new GameObject("OffHand").AddComponent<FVRViveHand>();
+        GM.CurrentMovementManager = new FVRMovementManager { Hands = new[] { rig.Hand, rig.OffHand } };
+        GM.CurrentPlayerBody = new FVRPlayerBody();
+        if (setUp != null) setUp(rig.Gun);
+        frame.SetActive(true);
+        return rig;
     }
 }

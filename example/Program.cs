@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using FistVR;
+using GarlaTro.Break;
 using UnityEngine;
 
 public static class Program
@@ -104,6 +105,40 @@ public static class Program
                 + string.Join(" ", angles.Where((a, i) => i % 10 == 0).Select(a => a.ToString("F1"))) + ", largest " + angles.Max().ToString("F1"));
             foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
         }
+        Application.RunFrame(0.02f);
+
+        Console.WriteLine("== J9 BreakActionModded and J8 BreakActionForegrip");
+        Rig<BreakActionModded> rig = Host.BuildBreakAction<BreakActionModded>(null);
+        Action<string> barrel = when => Console.WriteLine("  " + when + ": " + (rig.Welded ? "welded at " + rig.Barrel.transform.localPosition
+            + " " + rig.Barrel.transform.localEulerAngles : "free, parent " + (rig.Barrel.transform.parent == null ? "none" : rig.Barrel.transform.parent.name))
+            + ", latched " + rig.Gun.IsLatched + ", foregrip held " + rig.Grip.m_isHeld);
+        Application.RunFrame(0.02f);
+        barrel("first frame");
+        rig.Hand.CurrentInteractable = rig.Grip;
+        Host.Run(0.1f);
+        barrel("the hand holds the foregrip 5 frames");
+        rig.Move(30f, 0f);
+        barrel("latch turned to 30");
+        var body = rig.Barrel.GetComponent<Rigidbody>();
+        var hinge = rig.Barrel.GetComponent<HingeJoint>();
+        Console.WriteLine("  rebuilt: mass " + body.mass + ", drag " + body.drag + ", gravity " + body.useGravity + ", axis " + hinge.axis
+            + ", connectedAnchor " + hinge.connectedAnchor + ", limits " + hinge.limits.min + " to " + hinge.limits.max
+            + ", foregrip points at them " + (rig.Grip.Hinge == hinge && rig.Grip.RB == body));
+        Application.RunFrame(0.02f);
+        rig.Move(0f, 40f);
+        barrel("hinge at 40, latch let go");
+        rig.Move(0f, 0f);
+        barrel("hinge back at 0");
+        rig.Gun.m_isExternallyUnlatched = true;
+        Application.RunFrame(0.02f);
+        barrel("outside unlatch");
+        rig.Move(0f, 0f);
+        barrel("hinge still closed, next frame");
+        rig.Hand.CurrentInteractable = null;
+        rig.Grip.EndInteraction(rig.Hand);
+        Console.WriteLine("  let go: held " + rig.Grip.m_isHeld + ", hand " + (rig.Grip.m_hand == null ? "none" : "kept")
+            + ", weapon's AltGrip " + (rig.Gun.AltGrip == null ? "none" : rig.Gun.AltGrip.name));
+        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
         Application.RunFrame(0.02f);
     }
 }

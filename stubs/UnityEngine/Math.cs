@@ -221,7 +221,7 @@ namespace UnityEngine
         private static float Wrap(float degrees)
         {
             degrees %= 360f;
-            if (degrees < 0f) degrees += 360f;
+            if (degrees <= 0f) degrees += 360f;
             return degrees >= 359.9999f ? 0f : degrees;
         }
     }
