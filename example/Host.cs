@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using GarlaTro.Break;
+using GarlaTro.DrillingRifle;
 using FistVR;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -247,5 +249,63 @@ public static class Host
         if (setUp != null) setUp(rig.Gun);
         frame.SetActive(true);
         return rig;
+    }
+
+    public const FireArmRoundType RifleType = (FireArmRoundType)12, ShotgunType = (FireArmRoundType)21;
+    public const FireArmRoundClass RifleClass = (FireArmRoundClass)1, ShotgunClass = (FireArmRoundClass)2;
+
+    /// <summary>
+    /// A Drilling held by the hand: one rifle barrel, a shotgun chamber, muzzles, sight, switch and
+    /// trigger on a break action; the ammo table knows one class of each type. The flags, when
+    /// given, configure it before the spawn.
+    /// </summary>
+    public static Rig<Drilling> BuildDrilling(Dictionary<string, string> flagsBeforeSpawn)
+    {
+        AM.ClassesByType[RifleType] = new List<FireArmRoundClass> { RifleClass };
+        AM.ClassesByType[ShotgunType] = new List<FireArmRoundClass> { ShotgunClass };
+        Rig<Drilling> rig = BuildBreakAction<Drilling>(d =>
+        {
+            GameObject frame = d.gameObject;
+            d.RoundType = RifleType;
+            var chamber = Child("RifleChamber", frame).AddComponent<FVRFireArmChamber>();
+            chamber.RoundType = RifleType;
+            d.Barrels = new[] { new BreakActionWeapon.BreakActionBarrel { Chamber = chamber } };
+            d.ShotgunChamber = Child("ShotgunChamber", frame).AddComponent<FVRFireArmChamber>();
+            d.MuzzlePos = Child("RifleMuzzle", frame).transform;
+            d.ShotgunMuzzle = Child("ShotgunMuzzle", frame).transform;
+            d.RifleSight = Child("RifleSight", frame).transform;
+            d.SwitchTransform = Child("Switch", frame).transform;
+            d.SwitchPosition_Shotgun = new Vector3(0f, 0f, 0.01f);
+            d.ShotgunTrigger = Child("ShotgunTrigger", frame).transform;
+            d.ShotgunTriggerPulled = 20f;
+            d.ShotgunRecoilProfile = new FVRFireArmRecoilProfile { name = "ShotgunRecoil" };
+            if (flagsBeforeSpawn != null) d.ConfigureFromFlagDic(flagsBeforeSpawn);
+        });
+        rig.Hand.CurrentInteractable = rig.Gun;
+        return rig;
+    }
+
+    public static FVRFireArmRound MakeRound(FireArmRoundType type, FireArmRoundClass roundClass, bool spent)
+    {
+        var round = new GameObject("Round " + roundClass).AddComponent<FVRFireArmRound>();
+        round.RoundType = type;
+        round.RoundClass = roundClass;
+        round.IsSpent = spent;
+        return round;
+    }
+
+    /// <summary>Gives the hand this input for a frame; the presses last that frame only.</summary>
+    public static void Frame(FVRViveHand hand, HandInput input)
+    {
+        hand.Input = input;
+        Application.RunFrame(0.02f);
+        hand.Input.TouchpadDown = hand.Input.AXButtonDown = hand.Input.TriggerUp = false;
+    }
+
+    /// <summary>Releases the trigger, then pulls it to the given value.</summary>
+    public static void Pull(FVRViveHand hand, float trigger)
+    {
+        Frame(hand, new HandInput { TriggerUp = true });
+        Frame(hand, new HandInput { TriggerFloat = trigger });
     }
 }

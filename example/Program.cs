@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using FistVR;
 using GarlaTro.Break;
+using GarlaTro.DrillingRifle;
 using UnityEngine;
 
 public static class Program
@@ -140,5 +142,98 @@ public static class Program
             + ", weapon's AltGrip " + (rig.Gun.AltGrip == null ? "none" : rig.Gun.AltGrip.name));
         foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
         Application.RunFrame(0.02f);
+
+        Console.WriteLine("== J12 Drilling: open and close");
+        Rig<Drilling> drill = Host.BuildDrilling(null);
+        Drilling d = drill.Gun;
+        Action<string> action = when => Console.WriteLine("  " + when + ": " + (drill.Welded ? "welded" : "free") + ", latched " + d.IsLatched
+            + ", ShotgunChamber accessible " + d.ShotgunChamber.IsAccessible + ", full " + d.ShotgunChamber.IsFull);
+        Application.RunFrame(0.02f);
+        action("first frame");
+        drill.Move(30f, 0f);
+        action("latch turned to 30");
+        drill.Move(0f, 20f);
+        d.ShotgunChamber.SetRound(Host.MakeRound(Host.ShotgunType, Host.ShotgunClass, false));
+        action("hinge at 20, a shell loaded");
+        drill.Move(0f, 0f);
+        action("closed");
+
+        Console.WriteLine("== J10 Drilling: mode switch");
+        Action<string> mode = when => Console.WriteLine("  " + when + ": " + d.CurrentMode + ", sight " + d.RifleSight.localEulerAngles
+            + ", switch " + d.SwitchTransform.localPosition + ", RoundType " + (int)d.RoundType + ", muzzle " + d.GetMuzzle().name);
+        Host.Frame(drill.Hand, new HandInput { TouchpadDown = true, TouchpadAxes = new Vector2(0f, -0.5f) });
+        mode("touchpad press at y -0.5");
+        Host.Frame(drill.Hand, new HandInput { TouchpadDown = true, TouchpadAxes = new Vector2(0f, 0.5f) });
+        mode("touchpad press at y 0.5");
+        drill.Hand.IsInStreamlinedMode = true;
+        Host.Frame(drill.Hand, new HandInput { AXButtonDown = true });
+        mode("AX in streamlined mode");
+        Host.Frame(drill.Hand, new HandInput { AXButtonDown = true, TriggerFloat = 1f });
+        mode("AX again, the trigger held");
+        drill.Hand.IsInStreamlinedMode = false;
+
+        Console.WriteLine("== J11 Drilling: shotgun fire");
+        Host.Frame(drill.Hand, new HandInput { TriggerFloat = 1f });
+        Console.WriteLine("  trigger held since the switch: shell spent " + d.ShotgunChamber.IsSpent);
+        Console.WriteLine("  released and pulled to 1:");
+        Host.Pull(drill.Hand, 1f);
+        Console.WriteLine("  released and pulled again:");
+        Host.Pull(drill.Hand, 1f);
+        Console.WriteLine("  opened, then past HingeEjectLimit 30 twice:");
+        drill.Hand.Input = new HandInput();
+        drill.Move(30f, 0f);
+        drill.Move(0f, 35f);
+        drill.Move(0f, 40f);
+        action("at 40");
+
+        Console.WriteLine("== J14 Drilling: saved rounds");
+        Func<string> rounds = () => { List<FireArmRoundClass> list = d.GetChamberRoundList(); return list == null ? "null" : string.Join(", ", list.Select(c => (int)c)); };
+        d.Barrels[0].Chamber.Autochamber(Host.RifleClass);
+        d.ShotgunChamber.Autochamber(Host.ShotgunClass);
+        Console.WriteLine("  both loaded: GetChamberRoundList " + rounds());
+        d.Barrels[0].Chamber.EjectRound(Vector3.zero, Vector3.zero, Vector3.zero, false);
+        d.ShotgunChamber.EjectRound(Vector3.zero, Vector3.zero, Vector3.zero, false);
+        Console.WriteLine("  emptied: " + rounds());
+        d.SetLoadedChambers(new List<FireArmRoundClass> { Host.ShotgunClass, Host.RifleClass });
+        Console.WriteLine("  SetLoadedChambers(2, 1): rifle barrel " + (int)d.Barrels[0].Chamber.GetRound().RoundClass
+            + ", ShotgunChamber " + (int)d.ShotgunChamber.GetRound().RoundClass);
+
+        Console.WriteLine("== J15 Drilling: wrong rounds");
+        FVRFireArmRound stray = Host.MakeRound(Host.RifleType, Host.RifleClass, false);
+        stray.HoveredOverChamber = d.ShotgunChamber;
+        drill.OffHand.CurrentInteractable = stray;
+        Application.RunFrame(0.02f);
+        Console.WriteLine("  rifle round held over ShotgunChamber: hover " + (stray.HoveredOverChamber == null ? "lost" : "kept"));
+        drill.OffHand.CurrentInteractable = null;
+        d.ShotgunChamber.EjectRound(Vector3.zero, Vector3.zero, Vector3.zero, false);
+        d.ShotgunChamber.SetRound(stray);
+        Application.RunFrame(0.02f);
+        Console.WriteLine("  rifle round put into ShotgunChamber, next frame: full " + d.ShotgunChamber.IsFull);
+
+        Console.WriteLine("== J16 Drilling: quickbelt filter");
+        var slot = new FVRQuickBeltSlot();
+        drill.OffHand.CurrentHoveredQuickbeltSlot = slot;
+        foreach (FireArmRoundType type in new[] { Host.ShotgunType, Host.RifleType, (FireArmRoundType)0 })
+        {
+            slot.HeldObject = (int)type == 0 ? null : Host.MakeRound(type, default(FireArmRoundClass), false);
+            Application.RunFrame(0.02f);
+            Console.WriteLine("  hovered slot holds " + ((int)type == 0 ? "nothing" : "a round of type " + (int)type) + ": FChambers "
+                + string.Join(", ", d.FChambers.Select(c => c.name)) + ", RoundType " + (int)d.RoundType);
+        }
+
+        Console.WriteLine("== J13 Drilling: saved mode");
+        Console.WriteLine("  GetFlagDic: " + string.Join(", ", d.GetFlagDic().Select(f => f.Key + "=" + f.Value)));
+        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
+        Application.RunFrame(0.02f);
+        Drilling other = Host.BuildDrilling(null).Gun;
+        foreach (string saved in new[] { "Shotgun", null, "Rifle" })
+        {
+            var flags = new Dictionary<string, string>();
+            if (saved != null) flags["DrillingMode"] = saved;
+            other.ConfigureFromFlagDic(flags);
+            Console.WriteLine("  a second Drilling given {" + (saved == null ? "" : "DrillingMode: " + saved) + "}: " + other.CurrentMode + ", RoundType " + (int)other.RoundType);
+        }
+        Drilling early = Host.BuildDrilling(new Dictionary<string, string> { { "DrillingMode", "Shotgun" } }).Gun;
+        Console.WriteLine("  configured as Shotgun before Awake: " + early.CurrentMode + ", RoundType " + (int)early.RoundType);
     }
 }
