@@ -43,6 +43,13 @@ public static class Host
         return go;
     }
 
+    /// <summary>Destroys every object, as leaving a scene does.</summary>
+    public static void Clear()
+    {
+        foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true)) Object.Destroy(go);
+        Application.RunFrame(0.02f);
+    }
+
     /// <summary>Runs frames of 0.02 seconds adding up to the given time.</summary>
     public static void Run(float seconds)
     {

@@ -67,7 +67,7 @@ public static class Program
             joint.useSpring = setup == "useSpring";
             joint.ManualExecution = setup == "ManualExecution";
             Console.Write("  " + setup + ":");
-            for (int second = 1; second <= 3; second++)
+            for (int step = 0; step < 3; step++)
             {
                 Host.Run(0.5f);
                 Vector3 particle = Host.Particle(joint);
@@ -105,9 +105,8 @@ public static class Program
             float[] angles = Host.SwingLace(lace, 25);
             Console.WriteLine("  " + (boxLayer < 0 ? "no box" : "box on layer " + boxLayer + (boxLayer == 8 ? " (in the mask)" : " (outside the mask)")) + ": "
                 + string.Join(" ", angles.Where((a, i) => i % 10 == 0).Select(a => a.ToString("F1"))) + ", largest " + angles.Max().ToString("F1"));
-            foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
+            Host.Clear();
         }
-        Application.RunFrame(0.02f);
 
         Console.WriteLine("== J9 BreakActionModded and J8 BreakActionForegrip");
         Rig<BreakActionModded> rig = Host.BuildBreakAction<BreakActionModded>(null);
@@ -140,8 +139,7 @@ public static class Program
         rig.Grip.EndInteraction(rig.Hand);
         Console.WriteLine("  let go: held " + rig.Grip.m_isHeld + ", hand " + (rig.Grip.m_hand == null ? "none" : "kept")
             + ", weapon's AltGrip " + (rig.Gun.AltGrip == null ? "none" : rig.Gun.AltGrip.name));
-        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
-        Application.RunFrame(0.02f);
+        Host.Clear();
 
         Console.WriteLine("== J12 Drilling: open and close");
         Rig<Drilling> drill = Host.BuildDrilling(null);
@@ -223,8 +221,7 @@ public static class Program
 
         Console.WriteLine("== J13 Drilling: saved mode");
         Console.WriteLine("  GetFlagDic: " + string.Join(", ", d.GetFlagDic().Select(f => f.Key + "=" + f.Value)));
-        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true)) UnityEngine.Object.Destroy(go);
-        Application.RunFrame(0.02f);
+        Host.Clear();
         Drilling other = Host.BuildDrilling(null).Gun;
         foreach (string saved in new[] { "Shotgun", null, "Rifle" })
         {

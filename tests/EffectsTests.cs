@@ -139,8 +139,7 @@ public class EffectsTests : Scene
         Host.PlaceBox(8);
         Assert.InRange(Host.SwingLace(lace, 25).Max(), 5f, 18f);
 
-        foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true)) Object.Destroy(go);
-        Application.RunFrame(0f);
+        Host.Clear();
         lace = Host.BuildLace();
         Host.PlaceBox(9);
         Assert.Equal(30f, Host.SwingLace(lace, 25).Max(), 2);

@@ -27,8 +27,6 @@ public abstract class Scene : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= OnLog;
-        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>(true))
-            UnityEngine.Object.Destroy(go);
-        Application.RunFrame(0f);
+        Host.Clear();
     }
 }

@@ -56,8 +56,6 @@ namespace UnityEngine
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
 
-        public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-
         /// <summary>Degrees from 0 to 180; 0 when either vector is zero.</summary>
         public static float Angle(Vector3 from, Vector3 to)
         {
