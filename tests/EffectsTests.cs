@@ -111,7 +111,7 @@ public class EffectsTests : Scene
     public void FireLightFlickersBetweenItsBoundsOnTheLightOfItsObject()
     {
         FireLightFlicker fire = Host.BuildFire(0.5f, 1.5f);
-        var seen = Enumerable.Range(0, 20).Select(i => { Host.Run(0.2f); return fire.GetComponent<Light>().intensity; }).ToArray();
+        var seen = Enumerable.Range(0, 100).Select(i => { Host.Run(0.2f); return fire.GetComponent<Light>().intensity; }).ToArray();
         Assert.All(seen, i => Assert.InRange(i, 1f, 3f));
         Assert.True(seen.Max() - seen.Min() > 0.2f);
     }
