@@ -167,13 +167,13 @@ public static class Host
         return Vector3.Angle(Vector3.down, lace.transform.rotation * Vector3.down);
     }
 
-    /// <summary>A box on the given layer whose face is 0.15 behind the lace, within its length.</summary>
-    public static void PlaceBox(int layer)
+    /// <summary>A box on the given layer under the stock, its face 0.15 behind the lace as the stock moves, within its length.</summary>
+    public static void PlaceBox(GunStockLace lace, int layer)
     {
-        var box = new GameObject("Box");
+        var box = Child("Box", lace.transform.parent.gameObject);
         box.layer = layer;
-        box.transform.position = new Vector3(0f, -0.3f, -0.3f);
-        box.AddComponent<BoxCollider>().size = new Vector3(4f, 0.5f, 0.3f);
+        box.transform.localPosition = new Vector3(-0.3f, -0.3f, 0f);
+        box.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.5f, 4f);
     }
 
     /// <summary>Moves the stock 0.02 sideways each frame for the given frames, then lets it hang: the angle each frame.</summary>

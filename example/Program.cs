@@ -101,7 +101,7 @@ public static class Program
         foreach (int boxLayer in new[] { -1, 8, 9 })
         {
             GunStockLace lace = Host.BuildLace();
-            if (boxLayer >= 0) Host.PlaceBox(boxLayer);
+            if (boxLayer >= 0) Host.PlaceBox(lace, boxLayer);
             float[] angles = Host.SwingLace(lace, 25);
             Console.WriteLine("  " + (boxLayer < 0 ? "no box" : "box on layer " + boxLayer + (boxLayer == 8 ? " (in the mask)" : " (outside the mask)")) + ": "
                 + string.Join(" ", angles.Where((a, i) => i % 10 == 0).Select(a => a.ToString("F1"))) + ", largest " + angles.Max().ToString("F1"));

@@ -81,8 +81,9 @@ public class GunStockLace : MonoBehaviour
         Vector3 gravityTorque = Vector3.Cross(pendulumDirection.normalized, Vector3.down) * (gravity / length);
 
         // 2. Account for the parent's movement
-        // Displacement is converted back into an acceleration using Time.fixedDeltaTime
-        Vector3 externalRigidbodyForce = (displacement * 10f) / dt;
+        // Displacement is converted back into an acceleration using Time.fixedDeltaTime. The lace
+        // feels it backwards, and like gravity it turns the lace about the cross with its direction.
+        Vector3 externalRigidbodyForce = Vector3.Cross(pendulumDirection.normalized, -(displacement * 10f) / dt) / length;
 
         // Apply targeted angular acceleration impulses
         angularVelocity += (gravityTorque + externalRigidbodyForce) * dt;
@@ -100,8 +101,8 @@ public class GunStockLace : MonoBehaviour
         HandleCollisionLimits();
         ClampToMaxAngle();
 
-        // Map world rotation from the established straight-down lock directly
-        transform.rotation = Quaternion.FromToRotation(-Vector3.up, pendulumDirection) * baseRotation;
+        // Turn the spawn pose by the swing away from the rest direction
+        transform.rotation = Quaternion.FromToRotation(restDirection, pendulumDirection) * baseRotation;
     }
 
     void HandleCollisionLimits()

@@ -127,21 +127,33 @@ public class EffectsTests : Scene
     [Fact]
     public void MovingTheStockSwingsTheLaceUpToItsMaxDeviation()
     {
-        float[] angles = Host.SwingLace(Host.BuildLace(), 25);
+        GunStockLace lace = Host.BuildLace();
+        float[] angles = Host.SwingLace(lace, 25);
         Assert.True(angles[10] > 5f);
         Assert.Equal(30f, angles.Max(), 2);
+        Assert.Equal(0f, (lace.transform.rotation * Vector3.down).z, 4);
+    }
+
+    [Fact]
+    public void ALaceSpawnedTurnedKeepsItsPoseAtRest()
+    {
+        GunStockLace lace = Host.BuildLace();
+        lace.gravity = 0f;
+        lace.transform.parent.rotation = Quaternion.Euler(20f, 0f, 0f);
+        Host.Run(0.2f);
+        Assert.Equal(0f, Vector3.Angle(Quaternion.Euler(20f, 0f, 0f) * Vector3.down, lace.transform.rotation * Vector3.down), 2);
     }
 
     [Fact]
     public void OnlyABoxOnALayerInTheMaskTurnsTheLace()
     {
         GunStockLace lace = Host.BuildLace();
-        Host.PlaceBox(8);
+        Host.PlaceBox(lace, 8);
         Assert.InRange(Host.SwingLace(lace, 25).Max(), 5f, 18f);
 
         Host.Clear();
         lace = Host.BuildLace();
-        Host.PlaceBox(9);
+        Host.PlaceBox(lace, 9);
         Assert.Equal(30f, Host.SwingLace(lace, 25).Max(), 2);
     }
 }
