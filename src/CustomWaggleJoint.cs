@@ -116,8 +116,10 @@ public class CustomWaggleJoint : MonoBehaviour
             effectiveAngleMax
         );
 
-        // Velocity comes from the constrained move, so motion stopped by the limits is lost.
-        particleVel = (particlePos - oldParticlePos) / dT;
+        // Velocity comes from the constrained move, so motion stopped by the limits is lost. A
+        // paused frame (dT 0) keeps the velocity it had.
+        if (dT > 0f)
+            particleVel = (particlePos - oldParticlePos) / dT;
 
         if (hingeGraphic != null)
         {

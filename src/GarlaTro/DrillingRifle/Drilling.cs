@@ -405,6 +405,9 @@ namespace GarlaTro.DrillingRifle
                 CurrentMode = FireMode.Rifle;
                 RoundType = m_originalRoundType;
             }
+            // A quickbelt filter in force gives back the new mode's type when it ends.
+            if (m_isFilteringChambers)
+                m_savedRoundType = RoundType;
 
             PlayAudioEvent(FirearmAudioEventType.FireSelector, 1f);
         }
