@@ -83,10 +83,10 @@ public class GunStockLace : MonoBehaviour
         // 2. Account for the parent's movement
         // Displacement is converted back into an acceleration using Time.fixedDeltaTime. The lace
         // feels it backwards, and like gravity it turns the lace about the cross with its direction.
-        Vector3 externalRigidbodyForce = Vector3.Cross(pendulumDirection.normalized, -(displacement * 10f) / dt) / length;
+        Vector3 parentMotionTorque = Vector3.Cross(pendulumDirection.normalized, -(displacement * 10f) / dt) / length;
 
         // Apply targeted angular acceleration impulses
-        angularVelocity += (gravityTorque + externalRigidbodyForce) * dt;
+        angularVelocity += (gravityTorque + parentMotionTorque) * dt;
 
         // Fluid tracking drag to release kinetic overshoot over time
         angularVelocity *= Mathf.Clamp01(1f - (damping * dt));
