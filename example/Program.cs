@@ -10,13 +10,13 @@ public static class Program
 {
     public static void Main()
     {
-        Console.WriteLine("== J1 BloodBondSR: names after the spawn");
+        Console.WriteLine("== BloodBondSR: names after the spawn");
         GameObject ammo = Host.SpawnBloodBond();
         foreach (Transform t in ammo.GetComponentsInChildren<Transform>(true))
             Console.WriteLine("  " + t.name + (t.GetComponent<Collider>() != null ? " (collider)" : ""));
         UnityEngine.Object.Destroy(ammo);
 
-        Console.WriteLine("== J2 ComponentActivateRandomRuntime: children kept on each spawn");
+        Console.WriteLine("== ComponentActivateRandomRuntime: children kept on each spawn");
         for (int spawn = 1; spawn <= 6; spawn++)
         {
             GameObject loot = Host.SpawnLoot();
@@ -26,7 +26,7 @@ public static class Program
         }
         Application.RunFrame(0.02f);
 
-        Console.WriteLine("== J3 CooldownSound: 4 shots 0.1 s apart, then 4 shots 2 s apart");
+        Console.WriteLine("== CooldownSound: 4 shots 0.1 s apart, then 4 shots 2 s apart");
         ClosedBoltWeapon rifle = Host.BuildCooldownGun();
         foreach (float gap in new[] { 0.06f, 0.06f, 0.06f, 2f, 1.96f, 1.96f, 1.96f, 1.96f })
         {
@@ -42,7 +42,7 @@ public static class Program
         UnityEngine.Object.Destroy(lonely);
         Application.RunFrame(0.02f);
 
-        Console.WriteLine("== J4 CryErosionDriver: _ErosionValue of both renderers, and shown");
+        Console.WriteLine("== CryErosionDriver: _ErosionValue of both renderers, and shown");
         CryErosionDriver statue = Host.BuildStatue();
         Action<string> erosion = when => Console.WriteLine("  " + when + ": " + string.Join(", ",
             statue.GetComponentsInChildren<Renderer>(true).Select(r => Host.Erosion(r).ToString("F2") + (r.enabled ? " shown" : " hidden"))));
@@ -60,7 +60,7 @@ public static class Program
         erosion("BurnOver(0), next frame");
         UnityEngine.Object.Destroy(statue.gameObject);
 
-        Console.WriteLine("== J5 CustomWaggleJoint: limits 60 left, 20 right; hinge angle from rest, distance, graphic off the particle");
+        Console.WriteLine("== CustomWaggleJoint: limits 60 left, 20 right; hinge angle from rest, distance, graphic off the particle");
         foreach (string setup in new[] { "plain", "invertWaggleAxis", "useSpring", "ManualExecution" })
         {
             CustomWaggleJoint joint = Host.BuildWaggle(setup == "invertWaggleAxis");
@@ -83,7 +83,7 @@ public static class Program
             UnityEngine.Object.Destroy(joint.gameObject);
         }
 
-        Console.WriteLine("== J6 FireLightFlicker: intensity over frames");
+        Console.WriteLine("== FireLightFlicker: intensity over frames");
         foreach (float[] range in new[] { new[] { 0.5f, 1.5f }, new[] { 1f, 1f } })
         {
             FireLightFlicker fire = Host.BuildFire(range[0], range[1]);
@@ -97,7 +97,7 @@ public static class Program
             UnityEngine.Object.Destroy(fire.gameObject);
         }
 
-        Console.WriteLine("== J7 GunStockLace: angle from rest while the stock moves sideways, maxDeviationAngle 30");
+        Console.WriteLine("== GunStockLace: angle from rest while the stock moves sideways, maxDeviationAngle 30");
         foreach (int boxLayer in new[] { -1, 8, 9 })
         {
             GunStockLace lace = Host.BuildLace();
@@ -108,7 +108,7 @@ public static class Program
             Host.Clear();
         }
 
-        Console.WriteLine("== J9 BreakActionModded and J8 BreakActionForegrip");
+        Console.WriteLine("== BreakActionModded and BreakActionForegrip");
         Rig<BreakActionModded> rig = Host.BuildBreakAction<BreakActionModded>(null);
         Action<string> barrel = when => Console.WriteLine("  " + when + ": " + (rig.Welded ? "welded at " + rig.Barrel.transform.localPosition
             + " " + rig.Barrel.transform.localEulerAngles : "free, parent " + (rig.Barrel.transform.parent == null ? "none" : rig.Barrel.transform.parent.name))
@@ -141,7 +141,7 @@ public static class Program
             + ", weapon's AltGrip " + (rig.Gun.AltGrip == null ? "none" : rig.Gun.AltGrip.name));
         Host.Clear();
 
-        Console.WriteLine("== J12 Drilling: open and close");
+        Console.WriteLine("== Drilling: open and close");
         Rig<Drilling> drill = Host.BuildDrilling(null);
         Drilling d = drill.Gun;
         Action<string> action = when => Console.WriteLine("  " + when + ": " + (drill.Welded ? "welded" : "free") + ", latched " + d.IsLatched
@@ -156,7 +156,7 @@ public static class Program
         drill.Move(0f, 0f);
         action("closed");
 
-        Console.WriteLine("== J10 Drilling: mode switch");
+        Console.WriteLine("== Drilling: mode switch");
         Action<string> mode = when => Console.WriteLine("  " + when + ": " + d.CurrentMode + ", sight " + d.RifleSight.localEulerAngles
             + ", switch " + d.SwitchTransform.localPosition + ", RoundType " + (int)d.RoundType + ", muzzle " + d.GetMuzzle().name);
         Host.Frame(drill.Hand, new HandInput { TouchpadDown = true, TouchpadAxes = new Vector2(0f, -0.5f) });
@@ -170,7 +170,7 @@ public static class Program
         mode("AX again, the trigger held");
         drill.Hand.IsInStreamlinedMode = false;
 
-        Console.WriteLine("== J11 Drilling: shotgun fire");
+        Console.WriteLine("== Drilling: shotgun fire");
         Host.Frame(drill.Hand, new HandInput { TriggerFloat = 1f });
         Console.WriteLine("  trigger held since the switch: shell spent " + d.ShotgunChamber.IsSpent);
         Console.WriteLine("  released and pulled to 1:");
@@ -184,7 +184,7 @@ public static class Program
         drill.Move(0f, 40f);
         action("at 40");
 
-        Console.WriteLine("== J14 Drilling: saved rounds");
+        Console.WriteLine("== Drilling: saved rounds");
         Func<string> rounds = () => { List<FireArmRoundClass> list = d.GetChamberRoundList(); return list == null ? "null" : string.Join(", ", list.Select(c => (int)c)); };
         d.Barrels[0].Chamber.Autochamber(Host.RifleClass);
         d.ShotgunChamber.Autochamber(Host.ShotgunClass);
@@ -196,7 +196,7 @@ public static class Program
         Console.WriteLine("  SetLoadedChambers(2, 1): rifle barrel " + (int)d.Barrels[0].Chamber.GetRound().RoundClass
             + ", ShotgunChamber " + (int)d.ShotgunChamber.GetRound().RoundClass);
 
-        Console.WriteLine("== J15 Drilling: wrong rounds");
+        Console.WriteLine("== Drilling: wrong rounds");
         FVRFireArmRound stray = Host.MakeRound(Host.RifleType, Host.RifleClass, false);
         stray.HoveredOverChamber = d.ShotgunChamber;
         drill.OffHand.CurrentInteractable = stray;
@@ -208,7 +208,7 @@ public static class Program
         Application.RunFrame(0.02f);
         Console.WriteLine("  rifle round put into ShotgunChamber, next frame: full " + d.ShotgunChamber.IsFull);
 
-        Console.WriteLine("== J16 Drilling: quickbelt filter");
+        Console.WriteLine("== Drilling: quickbelt filter");
         var slot = new FVRQuickBeltSlot();
         drill.OffHand.CurrentHoveredQuickbeltSlot = slot;
         foreach (FireArmRoundType type in new[] { Host.ShotgunType, Host.RifleType, (FireArmRoundType)0 })
@@ -219,7 +219,7 @@ public static class Program
                 + string.Join(", ", d.FChambers.Select(c => c.name)) + ", RoundType " + (int)d.RoundType);
         }
 
-        Console.WriteLine("== J13 Drilling: saved mode");
+        Console.WriteLine("== Drilling: saved mode");
         Console.WriteLine("  GetFlagDic: " + string.Join(", ", d.GetFlagDic().Select(f => f.Key + "=" + f.Value)));
         Host.Clear();
         Drilling other = Host.BuildDrilling(null).Gun;
